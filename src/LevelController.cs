@@ -170,6 +170,7 @@ public class LevelController : MonoBehaviour {
         uiController.SoundSetEvent -= SoundLocation;
 
         uiController.RewardedVideoEvent -= StartRewardedVideo;
+        uiController.ExitEvent -= OnExitEvent;
         uiController.SaveHeroEvent -= SaveHero;
         AndroidCamera.Instance.OnImagePicked -= OnImagePickedEvent;
 

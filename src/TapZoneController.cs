@@ -404,7 +404,7 @@ public class TapZoneController : MonoBehaviour
     }
 
     //скрывает зону
-    public void HideTap(Callback callback, bool isSuccess)
+    public void HideTap(Callback callback = null, bool isSuccess = false)
     {
         EasyTouch.SetEnabled(false);
         HideCoin();
