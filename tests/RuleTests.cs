@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Xunit;
 
@@ -116,5 +117,14 @@ public class RuleTests : GameTest
         Assert.Contains("theme 0", Screen);
         Do("right");
         Assert.Contains("location screen: 0", Screen);
+    }
+
+    [Fact]
+    public void AReenabledLevelQuitsOnce()
+    {
+        S.Level.enabled = false;
+        S.Level.enabled = true;
+        Do("wait 1", "back", "wait 1", "back");
+        Assert.Single(Regex.Matches(Log.ToString(), "Debug.Break"));
     }
 }
