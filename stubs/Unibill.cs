@@ -37,7 +37,9 @@ namespace Unibill
         public static event Action<UnibillState> onBillerReady;
         public static event Action<PurchaseEvent> onPurchaseCompleteEvent;
         public static event Action<PurchaseFailedEvent> onPurchaseFailed;
+#pragma warning disable CS0067 // never raised by this store
         public static event Action<bool> onTransactionsRestored;
+#pragma warning restore CS0067
 
         public static PurchasableItem[] AllPurchasableItems { get; private set; } = new PurchasableItem[0];
 
