@@ -37,22 +37,17 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             cryptoKey = newKey;
         }
 
-        // XOR with the key's characters, kept as Base64.
-        private static string Encrypt(string text)
+        // XOR with the key's characters; kept as Base64.
+        private static byte[] Xor(byte[] bytes)
         {
-            var bytes = Encoding.UTF8.GetBytes(text);
             for (int i = 0; i < bytes.Length; i++)
                 bytes[i] ^= (byte)cryptoKey[i % cryptoKey.Length];
-            return Convert.ToBase64String(bytes);
+            return bytes;
         }
 
-        private static string Decrypt(string text)
-        {
-            var bytes = Convert.FromBase64String(text);
-            for (int i = 0; i < bytes.Length; i++)
-                bytes[i] ^= (byte)cryptoKey[i % cryptoKey.Length];
-            return Encoding.UTF8.GetString(bytes);
-        }
+        private static string Encrypt(string text) => Convert.ToBase64String(Xor(Encoding.UTF8.GetBytes(text)));
+
+        private static string Decrypt(string text) => Encoding.UTF8.GetString(Xor(Convert.FromBase64String(text)));
 
         public static bool HasKey(string key) => PlayerPrefs.HasKey(Encrypt(key));
 

@@ -16,9 +16,9 @@ namespace Unibill
     {
         public string Id { get; internal set; }
         public string localizedDescription { get; internal set; }
-        public string localizedPriceString { get; internal set; }
         public decimal priceInLocalCurrency { get; internal set; }
         public string isoCurrencySymbol { get; internal set; }
+        public string localizedPriceString => priceInLocalCurrency + " " + isoCurrencySymbol;
     }
 
     public class PurchaseEvent
@@ -53,8 +53,7 @@ namespace Unibill
                     Id = item.GetProperty("id").GetString(),
                     localizedDescription = item.GetProperty("description").GetString(),
                     priceInLocalCurrency = item.GetProperty("price").GetDecimal(),
-                    isoCurrencySymbol = item.GetProperty("currency").GetString(),
-                    localizedPriceString = item.GetProperty("price").GetDecimal() + " " + item.GetProperty("currency").GetString()
+                    isoCurrencySymbol = item.GetProperty("currency").GetString()
                 }).ToArray();
             }
             onBillerReady?.Invoke(UnibillState.SUCCESS);

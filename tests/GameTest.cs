@@ -77,11 +77,17 @@ public abstract class GameTest : IDisposable
 
     protected void Miss() => Tap(new Vector2(0f, -100f));
 
-    // Starts a round, climbs to score + 1 and misses twice; the round ends (a second chance offered
-    // with a video is let run out).
+    // Starts a round and ends it with that score.
     protected void LoseRound(int score = 1)
     {
         Do("start", "wait 1");
+        EndRound(score);
+    }
+
+    // Climbs to score + 1 and misses twice; the round ends (a second chance offered with a video is
+    // let run out).
+    protected void EndRound(int score = 1)
+    {
         Climb(score + 1);
         Miss();
         Miss();

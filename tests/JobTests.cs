@@ -121,10 +121,7 @@ public class JobTests : GameTest
         Assert.DoesNotContain("ad: video shown", Log.ToString());
         Do("start", "start", "wait 1");
         Assert.Contains("ads warning", Screen);
-        Climb(2);
-        Miss();
-        Miss();
-        Do("wait 8");
+        EndRound();
         Assert.Contains("ad: video shown", Log.ToString());
     }
 
@@ -223,10 +220,7 @@ public class JobTests : GameTest
         LoseRound();
         Do("start", "start", "wait 1");
         Assert.DoesNotContain("ads warning", Screen);
-        Climb(2);
-        Miss();
-        Miss();
-        Do("wait 8");
+        EndRound();
         Assert.DoesNotContain("ad: video shown", Log.ToString());
         Assert.DoesNotContain("earn coins", Screen);
     }
