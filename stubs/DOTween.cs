@@ -54,6 +54,7 @@ namespace DG.Tweening
         private readonly float duration;
         private object from, to;
         private Vector3[] points;
+        private float[] lengths;
         private int loops = 1, loop;
         private LoopType loopType;
         private Ease ease = Ease.Linear;
@@ -133,8 +134,15 @@ namespace DG.Tweening
                 from = get();
                 to = relative ? Add(from, end) : end;
             }
-            if (path != null)
-                points = new[] { (Vector3)from }.Concat(path).ToArray();
+            if (path == null)
+                return;
+            points = new[] { (Vector3)from }.Concat(path).ToArray();
+            lengths = new float[points.Length - 1];
+            for (int i = 0; i < lengths.Length; i++)
+            {
+                var d = points[i + 1] - points[i];
+                lengths[i] = (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
+            }
         }
 
         private void Apply(float t)
@@ -183,12 +191,6 @@ namespace DG.Tweening
         // The point at t along the path, with equal speed over its whole length.
         private Vector3 PathPoint(float t)
         {
-            var lengths = new float[points.Length - 1];
-            for (int i = 0; i < lengths.Length; i++)
-            {
-                var d = points[i + 1] - points[i];
-                lengths[i] = (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
-            }
             float s = t * lengths.Sum();
             int seg = 0;
             while (seg < lengths.Length - 1 && s > lengths[seg])
