@@ -96,6 +96,7 @@ public class LevelController : MonoBehaviour {
     protected bool isFallOnce = false;
 	private int loses = 0;
 	protected bool isSaved = false;
+	protected Coroutine saveHeroPrepare;
     protected bool isSavedWithAds = false;
 
     protected int zoneIdForSide;
@@ -428,7 +429,7 @@ public class LevelController : MonoBehaviour {
 	}
 
 	protected void SaveHero() {
-		StopCoroutine(SaveHeroPrepare());
+		StopCoroutine(saveHeroPrepare);
 
         //hide window
         uiController.HideSaveWindow();
@@ -575,14 +576,14 @@ public class LevelController : MonoBehaviour {
 			// You lost
 			// Check Save option
 			if (playerController.CurrentCoins >= SaveAmount) {
-				StartCoroutine(SaveHeroPrepare());
+				saveHeroPrepare = StartCoroutine(SaveHeroPrepare());
 			} else {
                 // Chance to show rewarded video ad
                 float val = UnityEngine.Random.Range(0f, 1f);
 
                 if (val > 0.5f && !playerController.IsSupported && adsController.IsVideoAvailableRightNow())
                 {
-                    StartCoroutine(SaveHeroPrepare(true));
+                    saveHeroPrepare = StartCoroutine(SaveHeroPrepare(true));
                 }
                 else
                 {
@@ -746,7 +747,7 @@ public class LevelController : MonoBehaviour {
             // it, and hides the theme that it borrowed.
             if (oldLocation == (int)Locations.USER_TEXTURE)
             {
-                foreach (Transform locObject in LocationsBackgrounds[themeindex].Backgrounds)
+                foreach (Transform locObject in LocationsBackgrounds[prevThemeIndex].Backgrounds)
                 {
                     locObject.gameObject.SetActive(true);
                 }

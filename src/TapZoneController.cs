@@ -214,7 +214,7 @@ public class TapZoneController : MonoBehaviour
                     }
                     hidingType = HideType.NONE;
                 }
-                else if (showType > 40 && showType < 70)
+                else if (showType > 40 && showType <= 70)
                 {
                     showingType = ShowType.HIDING;
                     movingType = MoveType.RANDOMHIDESHOW;
@@ -239,9 +239,7 @@ public class TapZoneController : MonoBehaviour
             //если позже тапать помучительнее :)
             if (zoneNum > 10)
             {
-                // zoneNum / 10 is integer division, so Ceil has no effect: zone 11 gives 2, zone
-                // 25 gives 3, zone 30 gives 4.
-                speedMultiplier = Mathf.Ceil(zoneNum / 10) + 1;
+                speedMultiplier = Mathf.Ceil(zoneNum / 10f) + 1;
             }
         }
         else

@@ -209,9 +209,9 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(IEnumerator routine)
+        public void StopCoroutine(Coroutine routine)
         {
-            Engine.coroutines.RemoveAll(c => c.routine == routine);
+            routine.done = true;
         }
 
         public void Invoke(string methodName, float time)

@@ -180,6 +180,8 @@ public class JobTests : GameTest
         Do("choose");
         Assert.Contains("photo background: 10.24 x 20.48", Screen);
         Assert.True(S.Level.LocationsBackgrounds[0].SideBackgroundSprites.gameObject.activeSelf);
+        Do("locations", "theme-right", "right", "choose");
+        Assert.All(S.Level.LocationsBackgrounds[0].Backgrounds, b => Assert.True(b.gameObject.activeSelf));
         Relaunch();
         Do("locations", "left");
         Assert.Equal(4, S.UI.Characterscreen.AllLocations[3].playerTexture.mainTexture.width);
