@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using DG.Tweening;
 using UnityEngine;
 
@@ -223,7 +222,6 @@ public class Scene
 
         var ads = Root("Ads");
         s.Ads = ads.AddComponent<AdsController>();
-        s.Ads.amount = 10;
 
         s.Purchase.uiController = U;
         s.Purchase.player = P;
