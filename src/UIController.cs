@@ -414,7 +414,7 @@ public class UIController : MonoBehaviour
         // Location 3 is the one with themes and a player texture. Entering it resets the theme to
         // 0 and raises ThemeChangedEvent. The play button group is re-enabled only for the other
         // locations.
-        if (index == 3)
+        if (index == (int)Locations.USER_TEXTURE)
         {
             Characterscreen.AllLocations[index].ThemeLabelsTransform.GetChild(theme_locationIndex).gameObject.SetActive(false);
             theme_locationIndex = 0;
@@ -444,7 +444,7 @@ public class UIController : MonoBehaviour
 
     public void UpdatePlayerTexture(Texture2D tex)
     {
-		Characterscreen.AllLocations[3].playerTexture.mainTexture = tex;
+		Characterscreen.AllLocations[(int)Locations.USER_TEXTURE].playerTexture.mainTexture = tex;
         ThemeChangedEvent(theme_locationIndex);
     }
 
