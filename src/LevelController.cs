@@ -296,7 +296,7 @@ public class LevelController : MonoBehaviour {
                 sideBackgroundZones[i].localPosition = new Vector3(0, sideBackgroundShiftY * i, 0);
             }
 
-            simpleShiftBackground.backgroundToShift.localPosition = simpleShiftBackground.InitVector3; ;
+            simpleShiftBackground.backgroundToShift.localPosition = simpleShiftBackground.InitVector3;
             return;
         }
 
@@ -465,8 +465,8 @@ public class LevelController : MonoBehaviour {
 	protected void GameOverLevel() {
         SoundManager.PlaySFX(clipName: "endgame");
 
-        ObscuredInt best = 0;
-        int medal = 0;
+        ObscuredInt best;
+        int medal;
         SaveScore(out best, out medal);
         ShowFlash();
         tapZoneController.HideTap();
@@ -685,7 +685,6 @@ public class LevelController : MonoBehaviour {
         uiController.UpdateCoinsRewardUI(tempAmount);
         playerController.CurrentCoins += tempAmount;
         playerController.PlayerSaveAll();
-        tempAmount = -1;
     }
 
     protected void ShowFlash()
