@@ -708,7 +708,7 @@ public class LevelController : MonoBehaviour {
         simpleEffects.GlitchEffect.enabled = false;
     }
     #endregion Miscellaneous Effects & Rewards
-    #region Customization Chanters
+    #region Customization Changers
     protected void SetPlayerLocation(int index) {
         uiController.SetCurrentLocationUI(index, allCharacters[index].isLocked, allCharacters[index].price);
         // first of all load texture to current Title
@@ -727,7 +727,7 @@ public class LevelController : MonoBehaviour {
         // Play is allowed only when the theme is unlocked and a photo texture exists.
         uiController.SetPlayButton(!allCharacters[theme_index].isLocked && playersCachedTexture != null);
     }
-    #endregion Customization Chanters
+    #endregion Customization Changers
 
     #region Setters and getters
     protected void ChangePlayerLocationAndTheme(int newLocation, int themeIndex = 0) {
