@@ -72,14 +72,14 @@ public class Scene
         var colours = new[] { new Color(0.5f, 0.8f, 1f), new Color(0.1f, 0.1f, 0.3f), new Color(1f, 0.6f, 0.3f), new Color(0f, 0f, 0f) };
         L.LocationsBackgrounds = Enumerable.Range(0, 4).Select(i =>
         {
-            var parent = Child("Location " + i, level, i == 3);
+            var parent = Child("Location " + i, level, i == (int)Locations.USER_TEXTURE);
             var sides = Child("Sides " + i, level, false);
             for (int j = 0; j < 3; j++)
                 Child("Side " + j, sides);
             return new LevelController.SimpleBackground
             {
                 CurrentLocation = (Locations)i,
-                Backgrounds = new[] { Child("Background", parent, i != 3).transform, Child("Far background", parent).transform },
+                Backgrounds = new[] { Child("Background", parent, i != (int)Locations.USER_TEXTURE).transform, Child("Far background", parent).transform },
                 GroundSprites = Child("Ground " + i, level, false).transform,
                 SideBackgroundSprites = sides.transform,
                 MainBackgroundColor = colours[i]
@@ -204,7 +204,7 @@ public class Scene
                 {
                     LocationGameobject = location.transform,
                     ThemeLabelsTransform = themes.transform,
-                    playerTexture = i == 3 ? Child<UITexture>("Photo", location) : null
+                    playerTexture = i == (int)Locations.USER_TEXTURE ? Child<UITexture>("Photo", location) : null
                 };
             }).ToArray(),
             LockButton = Child("Lock button", screen),
@@ -255,7 +255,7 @@ public class Scene
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         var ui = UI;
         var cs = ui.Characterscreen;
-        var photo = cs.AllLocations[3].LocationGameobject.gameObject;
+        var photo = cs.AllLocations[(int)Locations.USER_TEXTURE].LocationGameobject.gameObject;
         var menu = cs.ButtonMainMenuCharacters;
         switch (words.FirstOrDefault())
         {
@@ -374,9 +374,10 @@ public class Scene
         var backgrounds = Level.LocationsBackgrounds;
         var shownLocations = Enumerable.Range(0, 3).Where(i => backgrounds[i].Backgrounds[0].parent.gameObject.activeSelf)
             .Select(i => backgrounds[i].Backgrounds[0].gameObject.activeSelf ? i.ToString() : "theme " + i);
-        var photo = backgrounds[3].Backgrounds[0].GetComponent<tk2dSpriteFromTexture>();
+        var photoBackground = backgrounds[(int)Locations.USER_TEXTURE].Backgrounds[0];
+        var photo = photoBackground.GetComponent<tk2dSpriteFromTexture>();
         lines.Add("location: " + string.Join(", ", shownLocations) + ", background " + Level.background.color);
-        if (backgrounds[3].Backgrounds[0].gameObject.activeInHierarchy && photo != null)
+        if (photoBackground.gameObject.activeInHierarchy && photo != null)
             lines.Add("photo background: " + photo.size.x.ToString(CultureInfo.InvariantCulture) + " x " + photo.size.y.ToString(CultureInfo.InvariantCulture));
         lines.Add("music: " + (Sound.music?.name ?? "none") + ", volume " + Sound.volume.ToString(CultureInfo.InvariantCulture) + ", music volume " + Sound.musicVolume.ToString(CultureInfo.InvariantCulture));
         return string.Join(Environment.NewLine, lines);
