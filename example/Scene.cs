@@ -12,6 +12,9 @@ public class Scene
     public const string Help = "commands: show, wait S, tap X Y, start, back, locations, left, right, theme-left, theme-right, "
         + "choose, camera FILE, gallery FILE, sound, shop, buy, close, earn, save, help, quit";
 
+    // The crypto key that the scene gives PurchaseController.
+    public const string CryptoKey = "tower-climber-key";
+
     public PurchaseController Purchase;
     public CameraController Camera;
     public LevelController Level;
@@ -42,7 +45,7 @@ public class Scene
     }
 
     // Builds the scene and activates it; its Starts run with the first frame.
-    public static Scene Load(string cryptoKey = "tower-climber-key")
+    public static Scene Load(string cryptoKey = CryptoKey)
     {
         var s = new Scene();
         // First, so that its Start sets the crypto key before the others read the profile.

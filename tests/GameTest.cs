@@ -33,7 +33,7 @@ public abstract class GameTest : IDisposable
     }
 
     // A new launch: the scene loads anew and reads the saved profile.
-    protected void Launch(string cryptoKey = "tower-climber-key")
+    protected void Launch(string cryptoKey = Scene.CryptoKey)
     {
         Engine.Unload();
         S = Scene.Load(cryptoKey);
@@ -42,7 +42,7 @@ public abstract class GameTest : IDisposable
     }
 
     // The user quits, then starts the game again.
-    protected void Relaunch(string cryptoKey = "tower-climber-key")
+    protected void Relaunch(string cryptoKey = Scene.CryptoKey)
     {
         Do("quit");
         Launch(cryptoKey);
